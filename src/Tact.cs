@@ -1169,6 +1169,16 @@ namespace AutoMusic
             for (int kc = 0; kc < number_of_chords; kc++)
             {					//Установка аккордов
                 int Grade_Cur = Find_Grade_for_dist(dist_chord[kc]); //в предположении, что они на ритм аккордового до в первой доле
+                // A repeated tact can carry the melody out of the degrees 1 to 42 that TableHarm
+                // holds; the chord is then built on the same note an octave nearer.
+                while (Grade_Cur > 42)
+                {
+                    Grade_Cur -= 7;
+                }
+                while (Grade_Cur < 1)
+                {
+                    Grade_Cur += 7;
+                }
                 // Inside the cadence window the chord is forced to position 0.
                 if ((q_chord >= Cad_start) && (q_chord < Cad_end))
                 {
