@@ -90,6 +90,23 @@ namespace AutoMusic
             // The vertical spacing between item rows is half the screen width.
             dist = width / 2;
 
+            Scolors = new CCColor4B[6];
+            // colors[i + 1] names the hp bar of player i, in the colour of its dot, Scolors[i].
+            colors = new string[] { "white", "red" };
+            Sdot = new CCParticleSystem[np];
+            pbars = new CCSprite[np];
+            curr_positions = new CCPoint[np];
+            move_positions = new CCPoint[np];
+            ppets = new CCSprite[np, nq, 8];
+            ppet_status = new float[np, nq, 8];
+            ppet_width = new float[np, nq, 8];
+            pitems = new CCSprite[nrows, 4];
+            pnums = new CCSprite[nrows, 4];
+            hp = Enumerable.Repeat(max_hp, np).ToArray();
+            // No row has been hit yet.
+            last_collistion = new int[] { -1, -1 };
+            st = new Stopwatch();
+
             Scolors[0] = CCColor4B.Lerp(CCColor4B.Red, CCColor4B.LightGray, 0.2F);
             Scolors[1] = CCColor4B.Lerp(CCColor4B.Magenta, CCColor4B.LightGray, 0.2F);
             Scolors[2] = CCColor4B.Lerp(CCColor4B.Blue, CCColor4B.LightGray, 0.2F);

@@ -1,0 +1,36 @@
+// The host's part: starts AutoMusic as Android would, on the stand-ins in stubs/.
+//   dotnet run --project example -- SECONDS [OUT.wav] [X ...]
+// runs the UI thread for SECONDS, moves a finger to each X in turn (spread over the run), then ends
+// the game. The speaker's audio goes to OUT.wav (automusic.wav by default).
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using AutoMusic;
+using Stubs;
+
+double seconds = double.Parse(args[0], CultureInfo.InvariantCulture);
+Phone.Speaker = Path.GetFullPath(args.Length > 1 ? args[1] : "automusic.wav");
+float[] xs = args.Skip(2).Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+
+MainActivity game = (MainActivity)Phone.Launch(typeof(MainActivity).Assembly);
+Stopwatch clock = Stopwatch.StartNew();
+int touches = 0;
+for (int second = 1; second <= seconds; second++)
+{
+	while (clock.Elapsed.TotalSeconds < second)
+	{
+		if (touches < xs.Length && clock.Elapsed.TotalSeconds >= seconds * (touches + 1) / (xs.Length + 1))
+			Phone.TouchMove(xs[touches++], Phone.DisplayHeight / 2);
+		Phone.Run(TimeSpan.FromMilliseconds(20));
+	}
+	if (game.layer != null)
+	{
+		GameLayer layer = game.layer;
+		Console.WriteLine($"{second,3} s  dot x {layer.curr_positions[0].X,4:0}  last hit: row {layer.last_collistion[0]}, item {layer.last_collistion[1]}"
+			+ $"  intensities {string.Join(" ", game.field.Intensity.Take(Player.Nelems))}  instruments {string.Join(" ", game.player.Instr_names ?? new string[0])}");
+	}
+}
+Console.WriteLine($"Audio: {Phone.Speaker} ({(new FileInfo(Phone.Speaker).Length - 44) / (22050 * 4.0):0.0} s)");
+game.EndGame();

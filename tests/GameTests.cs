@@ -1,0 +1,95 @@
+using System;
+using System.Linq;
+using AutoMusic;
+using CocosSharp;
+using Stubs;
+using Xunit;
+
+namespace AutoMusic.Tests
+{
+	public class GameTests : IClassFixture<StartedApp>
+	{
+		readonly StartedApp app;
+		readonly GameLayer layer;
+
+		public GameTests(StartedApp app)
+		{
+			this.app = app;
+			layer = app.Game.layer;
+		}
+
+		[Fact]
+		public void The_scene_holds_its_16_items_and_they_scroll_down()
+		{
+			CCSprite[] items = layer.pitems.Cast<CCSprite>().ToArray();
+			Assert.Equal(16, items.Count(item => item.Parent == layer));
+			CCSprite[] above = items.Where(item => item.PositionY > 0).ToArray();
+			float[] before = above.Select(item => item.PositionY).ToArray();
+			Phone.Run(TimeSpan.FromSeconds(0.5));
+			Assert.All(above.Zip(before), pair => Assert.True(pair.First.PositionY < pair.Second));
+		}
+
+		[Fact]
+		public void Audio_is_written_at_the_tracks_rate_silent_until_the_first_hit_and_sounding_from_the_next_tact()
+		{
+			long start = app.AudioBytes;
+			Phone.Run(TimeSpan.FromSeconds(2));
+			Assert.InRange(app.AudioBytes - start, 1.8 * StartedApp.BytesPerSecond, 2.2 * StartedApp.BytesPerSecond);
+
+			Assert.True(app.BytesBeforeHit > StartedApp.BytesPerSecond);
+			Assert.All(app.Samples(0, app.BytesBeforeHit), sample => Assert.Equal(0, sample));
+			// A tact lasts under 7 s of audio.
+			Assert.True(StartedApp.RunUntil(() => app.Samples(app.BytesAtNextTact, app.AudioBytes).Any(sample => sample != 0), 7));
+		}
+
+		[Fact]
+		public void A_touch_move_brings_the_dot_to_that_x()
+		{
+			Phone.TouchMove(700, Phone.DisplayHeight / 2);
+			Assert.True(StartedApp.RunUntil(() => Math.Abs(layer.curr_positions[0].X - 700) < 20, 5));
+		}
+
+		[Fact]
+		public void A_hit_lights_the_item_hides_the_rest_of_its_row_and_its_parts_play_from_the_next_tact()
+		{
+			Assert.Equal(0, app.Hit[0]);
+			Assert.Equal(new CCColor3B(130, 130, 250), app.RowColors[app.Hit[1]]);
+			Assert.Equal(Enumerable.Range(0, 4).Select(t => t == app.Hit[1]), app.RowVisible);
+			Assert.DoesNotContain(true, app.LabelsVisible);
+			Assert.All(app.IntensityAtHit, intensity => Assert.Equal(0, intensity));
+			Assert.Equal(1, app.IntensityAtNextTact[0]);
+		}
+
+		[Fact]
+		public void Switch_Instrument_loads_the_other_sample_set_and_swaps_it_in()
+		{
+			app.Game.Stop_Playing();
+			try
+			{
+				app.Game.player.Apply_Effect(1, 3);
+				Phone.Run(TimeSpan.FromSeconds(2));
+				app.Game.player.Apply_Effect(1, 0);
+				Assert.True(StartedApp.RunUntil(() => app.Game.player.Instr_names[3] == "Violin_vib_3-5" && !app.Game.player.change_instr[3], 10));
+				for (int grade = 15; grade <= 29; grade++)
+					Assert.Equal(StartedApp.ToneBytes("Violin_vib_3-5"), app.Game.player.AudioBy[3, grade].Length);
+			}
+			finally
+			{
+				app.Game.Resume_Playing();
+			}
+		}
+
+		[Fact]
+		public void Stop_Playing_stops_the_scrolling_and_Resume_Playing_restarts_it()
+		{
+			CCSprite item = layer.pitems.Cast<CCSprite>().MaxBy(i => i.PositionY);
+			app.Game.Stop_Playing();
+			float stopped = item.PositionY;
+			Phone.Run(TimeSpan.FromSeconds(0.5));
+			Assert.Equal(stopped, item.PositionY);
+			app.Game.Resume_Playing();
+			Phone.Run(TimeSpan.FromSeconds(0.5));
+			Assert.True(item.PositionY < stopped);
+		}
+	}
+}
