@@ -487,7 +487,7 @@ namespace AutoMusic
 	}
 
 	[Activity(Label = "AutoMusic", MainLauncher = true, Icon = "@drawable/ic_launcher", ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.KeyboardHidden | ConfigChanges.Keyboard)]
-	public class MainActivity : Activity
+	public class MainActivity : Activity, ISensorEventListener
 	{
 		public CCGameView gameView;
 		public GameLayer layer;
@@ -623,6 +623,10 @@ namespace AutoMusic
 			// Picks a duration between min_dur and max_dur, at 5%–64% of the span. With 70..120
 			// that is 72 to 102.
 			player.hum_dur = (int)(min_dur + (max_dur - min_dur) * rand.Next(5, 65) * 0.01);
+			mysh = new Graph(this);
+			AddContentView(mysh, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
+			SensorManager = (SensorManager)GetSystemService(SensorService);
+			SensorManager.RegisterListener(this, SensorManager.GetDefaultSensor(SensorType.Accelerometer), SensorDelay.Game);
 			can_play = true;
 			player.Play_Automatic();
 		}
@@ -720,8 +724,8 @@ namespace AutoMusic
 					amod += acc_smart[i] * acc_smart[i];
 				}
 				amod = Math.Sqrt(amod);
-				// Graph updates happen only while playing, and mysh must already be set, or this
-				// throws.
+				// Graph updates happen only while playing; LoadGame creates mysh before it registers
+				// this listener.
 				if (can_play)
 				{
 					for (int i = 0; i < 3; i++)

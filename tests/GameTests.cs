@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using Android.Graphics;
+using Android.Views;
 using AutoMusic;
 using CocosSharp;
 using Stubs;
@@ -75,6 +77,39 @@ namespace AutoMusic.Tests
 			}
 			finally
 			{
+				app.Game.Resume_Playing();
+			}
+		}
+
+		[Fact]
+		public void Accelerometer_readings_move_the_graphs_lines_while_playing()
+		{
+			Canvas drawn = null;
+			Action<View, Canvas> onDrawn = (view, canvas) => drawn = view == app.Game.mysh ? canvas : drawn;
+			Phone.Drawn += onDrawn;
+			try
+			{
+				// Line 0's marker stands at the mean of the last readings' z, over 10 m/s² a
+				// half-width (540) to the right.
+				foreach (float z in new[] { 9.81f, 0 })
+				{
+					for (int i = 0; i < 10; i++)
+					{
+						Phone.Accelerometer(0, 9.81f - z, z);
+						Phone.Run(TimeSpan.FromMilliseconds(20));
+					}
+					Assert.InRange(drawn.Lines[1].StartX, z * 54 - 2, z * 54 + 2);
+				}
+				app.Game.Stop_Playing();
+				Phone.Run(TimeSpan.FromMilliseconds(100));
+				drawn = null;
+				Phone.Accelerometer(0, 0, 9.81f);
+				Phone.Run(TimeSpan.FromMilliseconds(100));
+				Assert.Null(drawn);
+			}
+			finally
+			{
+				Phone.Drawn -= onDrawn;
 				app.Game.Resume_Playing();
 			}
 		}
