@@ -9,7 +9,7 @@ namespace Android.Hardware
 
 	public enum SensorStatus { Unreliable, AccuracyLow, AccuracyMedium, AccuracyHigh }
 
-	public enum SensorDelay { Fastest, Game, Ui, Normal }
+	public enum SensorDelay { Game = 1 }
 
 	public class Sensor : Java.Lang.Object
 	{
@@ -66,8 +66,9 @@ namespace Android.Hardware
 
 		/// <summary>
 		/// The rotation matrix R (3×3, row-major) from the device to the world frame (x east, y
-		/// north, z up), from gravity and the geomagnetic field; I, when given, gets the inclination
-		/// matrix. False when the phone is in free fall or the field is parallel to gravity.
+		/// north, z up), from gravity and the geomagnetic field. False when the phone is in free
+		/// fall or the field is parallel to gravity. The inclination matrix I is not computed: no
+		/// caller reads it.
 		/// </summary>
 		public static bool GetRotationMatrix(float[] R, float[] I, float[] gravity, float[] geomagnetic)
 		{
@@ -81,20 +82,8 @@ namespace Android.Hardware
 			hx /= normH; hy /= normH; hz /= normH;
 			ax /= normA; ay /= normA; az /= normA;
 			float mx = ay * hz - az * hy, my = az * hx - ax * hz, mz = ax * hy - ay * hx;
-			if (R != null)
-			{
-				R[0] = hx; R[1] = hy; R[2] = hz;
-				R[3] = mx; R[4] = my; R[5] = mz;
-				R[6] = ax; R[7] = ay; R[8] = az;
-			}
-			if (I != null)
-			{
-				float invE = 1 / MathF.Sqrt(ex * ex + ey * ey + ez * ez);
-				float c = (ex * mx + ey * my + ez * mz) * invE, s = (ex * ax + ey * ay + ez * az) * invE;
-				I[0] = 1; I[1] = 0; I[2] = 0;
-				I[3] = 0; I[4] = c; I[5] = s;
-				I[6] = 0; I[7] = -s; I[8] = c;
-			}
+			float[] rotation = { hx, hy, hz, mx, my, mz, ax, ay, az };
+			rotation.CopyTo(R, 0);
 			return true;
 		}
 

@@ -15,7 +15,7 @@ namespace Android.Media
 
 	public enum AudioTrackMode { Static, Stream }
 
-	public enum PlayState { Stopped = 1, Paused, Playing }
+	public enum PlayState { Stopped = 1, Playing = 3 }
 
 	/// <summary>
 	/// A stream track of 16-bit stereo PCM. Write appends to the speaker's WAV file and, like a

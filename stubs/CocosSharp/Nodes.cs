@@ -14,7 +14,6 @@ namespace CocosSharp
 
 		public CCNode Parent { get; private set; }
 		public CCScene Scene { get; private set; }
-		public IReadOnlyList<CCNode> Children => children;
 		public CCPoint Position { get; set; }
 		public CCPoint AnchorPoint { get; set; }
 		public CCSize ContentSize { get; set; }
@@ -81,11 +80,8 @@ namespace CocosSharp
 	{
 		public CCScene(CCGameView gameView)
 		{
-			GameView = gameView;
 			Enter(this);
 		}
-
-		public CCGameView GameView { get; }
 
 		public void AddLayer(CCLayer layer, int zOrder, int tag)
 		{
