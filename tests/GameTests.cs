@@ -32,6 +32,36 @@ namespace AutoMusic.Tests
 		}
 
 		[Fact]
+		public void A_row_that_leaves_the_screen_comes_back_on_top_reshuffled_and_shown_again()
+		{
+			int row = 0;
+			float[] before = Enumerable.Range(0, 4).Select(t => layer.pitems[row, t].PositionY).ToArray();
+			layer.pitems[row, 1].Visible = false;
+			layer.pitems[row, 2].Color = new CCColor3B(130, 130, 250);
+			layer.generate_item(row);
+			for (int t = 0; t < 4; t++)
+			{
+				Assert.Equal(before[t] + 4 * 540, layer.pitems[row, t].PositionY);
+				Assert.True(layer.pitems[row, t].Visible);
+				Assert.Equal(new CCColor3B(170, 100, 250), layer.pitems[row, t].Color);
+			}
+			float[] columns = Enumerable.Range(0, 4).Select(t => layer.pitems[row, t].PositionX).OrderBy(x => x).ToArray();
+			Assert.Equal(new float[] { 135, 405, 675, 945 }, columns);
+		}
+
+		[Fact]
+		public void The_hp_bar_shrinks_one_step_every_four_cells()
+		{
+			int q = layer.curr_q + 1;
+			float before = layer.pbars[0].ScaleX;
+			layer.Timer_Tick_manual(0, 4 * q, 0);
+			float shrunk = layer.pbars[0].ScaleX;
+			Assert.InRange(before - shrunk, 2, 3);
+			layer.Timer_Tick_manual(0, 4 * q + 3, 0);
+			Assert.Equal(shrunk, layer.pbars[0].ScaleX);
+		}
+
+		[Fact]
 		public void Audio_is_written_at_the_tracks_rate_silent_until_the_first_hit_and_sounding_from_the_next_tact()
 		{
 			long start = app.AudioBytes;
@@ -49,6 +79,8 @@ namespace AutoMusic.Tests
 		{
 			Phone.TouchMove(700, Phone.DisplayHeight / 2);
 			Assert.True(StartedApp.RunUntil(() => Math.Abs(layer.curr_positions[0].X - 700) < 20, 5));
+			// The dot moves only sideways, on the row line.
+			Assert.Equal(1080 / 4, layer.curr_positions[0].Y);
 		}
 
 		[Fact]
