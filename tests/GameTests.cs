@@ -103,9 +103,9 @@ namespace AutoMusic.Tests
 				app.Game.player.Apply_Effect(1, 3);
 				Phone.Run(TimeSpan.FromSeconds(2));
 				app.Game.player.Apply_Effect(1, 0);
-				Assert.True(StartedApp.RunUntil(() => app.Game.player.Instr_names[3] == "Violin_vib_3-5" && !app.Game.player.change_instr[3], 10));
-				for (int grade = 15; grade <= 29; grade++)
-					Assert.Equal(StartedApp.ToneBytes("Violin_vib_3-5"), app.Game.player.AudioBy[3, grade].Length);
+				// The violin's samples, c3 to c5, are swapped in.
+				Assert.True(StartedApp.RunUntil(() => Enumerable.Range(15, 15).All(grade => app.Game.player.AudioBy[3, grade].Length == StartedApp.ToneBytes("Violin_vib_3-5")), 10));
+				Assert.Equal("Violin_vib_3-5", app.Game.player.Instr_names[3]);
 			}
 			finally
 			{

@@ -4,6 +4,10 @@ using System.Linq;
 using AutoMusic;
 using CocosSharp;
 using Stubs;
+using Xunit;
+
+// The game runs in real time; no other test runs beside it.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace AutoMusic.Tests
 {
