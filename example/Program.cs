@@ -34,7 +34,7 @@ for (int second = 1; second <= seconds; second++)
 	{
 		GameLayer layer = game.layer;
 		Console.WriteLine($"{second,3} s  dot x {layer.curr_positions[0].X,4:0}  last hit: row {layer.last_collistion[0]}, item {layer.last_collistion[1]}"
-			+ $"  intensities {string.Join(" ", game.field.Intensity.Take(Player.Nelems))}  instruments {string.Join(" ", game.player.Instr_names ?? new string[0])}"
+			+ $"  intensities {string.Join(" ", game.field.Intensity.Take(Player.Nelems))}  instruments {string.Join(" ", game.player.Instr_names)}"
 			+ $"  tilt A {string.Join(" ", game.A.Select(a => a.ToString("0.00")))}  graph drawn {draws} times");
 	}
 }
