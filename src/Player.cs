@@ -93,9 +93,9 @@ namespace AutoMusic
 							// it reads positions 0 and 4.
 							ChordSeq[i][pel * 8 * field.chord_per_tact + k * field.chord_per_tact + kc] = field.AuxPeriod[pel].MeshChordGrades[k][kc * 8 / field.chord_per_tact][i + 1];
 							if (ChordSeq[i][pel * 8 * field.chord_per_tact + k * field.chord_per_tact + kc] < RhytmLimits[0])
-								RhytmLimits[0] = ChordSeq[i][pel * nr + k * field.chord_per_tact + kc];
+								RhytmLimits[0] = ChordSeq[i][pel * 8 * field.chord_per_tact + k * field.chord_per_tact + kc];
 							if (ChordSeq[i][pel * 8 * field.chord_per_tact + k * field.chord_per_tact + kc] > RhytmLimits[1])
-								RhytmLimits[1] = ChordSeq[i][pel * nr + k * field.chord_per_tact + kc];
+								RhytmLimits[1] = ChordSeq[i][pel * 8 * field.chord_per_tact + k * field.chord_per_tact + kc];
 						}
 					}
 				}

@@ -373,9 +373,9 @@ namespace AutoMusic
                 //Заменяем последний элементарный ритм другими элементарными ритмами
 
                 int flag = (total_sum != Tsize) ? 1 : 0;
-                // Overshoot repair: it keeps swapping only the last cell with random cells 1..8
-                // until the sum matches exactly. Whether it ends depends on some cell fitting the
-                // gap that is left. Cell 8 (length 1) always fits, so the loop ends eventually.
+                // Overshoot repair: it keeps swapping only the last cell with random cells 1..11
+                // until the sum matches exactly. The gap left is 1, 2 or 3, and cells 8 (length
+                // 1), 1 and 3 (length 2) and 9 to 11 (length 3) fit it.
                 while (flag == 1)
                 {
                     for (int j = 0; j < addition.Length; j++)
@@ -383,7 +383,7 @@ namespace AutoMusic
                         total_sum -= addition[j];
                     }
                     N -= addition.Length;
-                    addition = Get_Elementary_Rhym(rand.Next(1, 9));
+                    addition = Get_Elementary_Rhym(rand.Next(1, 12));
                     for (int i = N; i < addition.Length + N; i++)
                     {
                         P[i] = addition[i - N];
@@ -689,9 +689,8 @@ namespace AutoMusic
             {
                 // Counts the leading notes whose lengths match the repeated theme, so their
                 // degrees can be copied with the sequence shift. It stops 2 notes before the end
-                // of the bar. The index comparison is made after the array read, so Ext_Rhytm must
-                // be long enough for the reads to succeed.
-                for (; Ext_Rhytm[i_pretactnotes_num] == Rhytm[LPreTact + i_pretactnotes_num, 0] && i_pretactnotes_num < size - LPreTact - 2; i_pretactnotes_num++)
+                // of the bar, or at the end of Ext_Rhytm.
+                for (; i_pretactnotes_num < Ext_Rhytm.Length && Ext_Rhytm[i_pretactnotes_num] == Rhytm[LPreTact + i_pretactnotes_num, 0] && i_pretactnotes_num < size - LPreTact - 2; i_pretactnotes_num++)
                 {
                 }
             }
@@ -1471,7 +1470,9 @@ namespace AutoMusic
                         W1[i] = TableHarm[G][index - np * i + plus];
                         if (W1[i] % 7 == W1[flag] % 7)
                         {
-                            W1[i] = TableHarm[G][(index - np * i - 1 + 2 * d + plus)];
+                            // At the start of the table there is no entry below, so the one
+                            // above is taken.
+                            W1[i] = TableHarm[G][Math.Abs(index - np * i - 1 + 2 * d + plus)];
                         }
                     }
                 }
