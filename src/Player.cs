@@ -354,7 +354,8 @@ namespace AutoMusic
 			LoadInstruments();
 			for (int Nelem = 0; Nelem < Nelems; Nelem++)
 			{
-				InstrNum[Nelem] = 0;
+				// Parts 3 and 4 start on their second suggestion (Cello, BassSlap).
+				InstrNum[Nelem] = (Nelem == 3 || Nelem == 4) ? 1 : 0;
 				field.Intensity[Nelem] = 0;
 				for (int i = 0; i < nr; i++)
 				{

@@ -106,6 +106,10 @@ namespace AutoMusic.Tests
 				// The violin's samples, c3 to c5, are swapped in.
 				Assert.True(StartedApp.RunUntil(() => Enumerable.Range(15, 15).All(grade => app.Game.player.AudioBy[3, grade].Length == StartedApp.ToneBytes("Violin_vib_3-5")), 10));
 				Assert.Equal("Violin_vib_3-5", app.Game.player.Instr_names[3]);
+				// The bass starts on its second suggestion; the first, the contrabass, c1 to c4, is swapped in.
+				app.Game.player.Apply_Effect(1, 1);
+				Assert.True(StartedApp.RunUntil(() => Enumerable.Range(1, 22).All(grade => app.Game.player.AudioBy[4, grade].Length == StartedApp.ToneBytes("Contrabass_1-4")), 10));
+				Assert.Equal("Contrabass_1-4", app.Game.player.Instr_names[4]);
 			}
 			finally
 			{
