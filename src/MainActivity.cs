@@ -369,7 +369,7 @@ namespace AutoMusic
 			byte[] ans = new byte[min_length];
 			for (int i = 0; i < min_length; i += 2)
 			{
-				Int16 sample = 0;
+				int sample = 0;
 				double koef = YaMath.Interpolate_Harmonic(0, 1, 0, attack_bytes, i);
 				if (i > attack_bytes)
 					koef = 1;
@@ -383,12 +383,12 @@ namespace AutoMusic
 				for (int j = 0; j < nw; j++)
 				{
 					byte[] buff = new byte[] { Waves[j][i], Waves[j][i + 1] };
-					// Each term is truncated to Int16 before summing. The Int16 sum can wrap
-					// around on loud input.
+					// Each term is truncated to Int16 before summing; the sum is clipped to the
+					// 16-bit range below, so loud input does not wrap around.
 					sample += (Int16)(BitConverter.ToInt16(buff, 0) * koef / nsum);
 				}
 
-				byte[] bytes = BitConverter.GetBytes(sample);
+				byte[] bytes = BitConverter.GetBytes((Int16)Math.Max(Int16.MinValue, Math.Min(Int16.MaxValue, sample)));
 				ans[i] = bytes[0];
 				ans[i + 1] = bytes[1];
 			}

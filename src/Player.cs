@@ -708,9 +708,9 @@ namespace AutoMusic
 								a = 0;
 							}
 						}
-						// The mixed value is cast to short, so a sum outside the 16-bit range
-						// wraps around instead of clipping.
-						Byte[] finbyte = BitConverter.GetBytes((short)(q + ((short)(vol * a * BitConverter.ToInt16(bnote, 0)))));
+						// The mixed value is clipped to the 16-bit range, so a loud sum does not
+						// wrap around.
+						Byte[] finbyte = BitConverter.GetBytes((short)Math.Max(short.MinValue, Math.Min(short.MaxValue, q + ((short)(vol * a * BitConverter.ToInt16(bnote, 0))))));
 						streamer[m1] = finbyte[0];
 						streamer[m2] = finbyte[1];
 					}
@@ -738,7 +738,7 @@ namespace AutoMusic
 			}
 			Byte[] bnote = new Byte[2];
 			double a;
-			short q;
+			int q;
 			int n_stream = ch * frSize;
 			int nplayed = 0;
 			// Only voices with a grade above zero are counted; Prepare_Chord marks unused voices
@@ -786,7 +786,7 @@ namespace AutoMusic
 						bnote[1] = AudioBy[Ninstr, chord[jk]][s2];
 						q += (short)(vol * a * BitConverter.ToInt16(bnote, 0));
 					}
-					Byte[] finbyte = BitConverter.GetBytes(q);
+					Byte[] finbyte = BitConverter.GetBytes((short)Math.Max(short.MinValue, Math.Min(short.MaxValue, q)));
 					streamer[m1] = finbyte[0];
 					streamer[m2] = finbyte[1];
 				}
@@ -813,7 +813,7 @@ namespace AutoMusic
 			}
 			Byte[] bnote = new Byte[2];
 			double a;
-			short q;
+			int q;
 			int n_stream = ch * frSize;
 			int nplayed = 0;
 			for (int i = 0; i < 3; i++)
@@ -854,7 +854,7 @@ namespace AutoMusic
 						bnote[1] = AudioBy[Nelem, chord[jk]][s2];
 						q += (short)(vol * a * BitConverter.ToInt16(bnote, 0));
 					}
-					Byte[] finbyte = BitConverter.GetBytes(q);
+					Byte[] finbyte = BitConverter.GetBytes((short)Math.Max(short.MinValue, Math.Min(short.MaxValue, q)));
 					streamer[m1] = finbyte[0];
 					streamer[m2] = finbyte[1];
 				}

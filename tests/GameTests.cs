@@ -62,7 +62,7 @@ namespace AutoMusic.Tests
 		}
 
 		[Fact]
-		public void Audio_is_written_at_the_tracks_rate_silent_until_the_first_hit_and_sounding_from_the_next_tact()
+		public void Audio_is_written_at_the_tracks_rate_silent_until_the_first_hit_sounding_from_the_next_tact_and_clipped_when_loud()
 		{
 			long start = app.AudioBytes;
 			Phone.Run(TimeSpan.FromSeconds(2));
@@ -72,6 +72,14 @@ namespace AutoMusic.Tests
 			Assert.All(app.Samples(0, app.BytesBeforeHit), sample => Assert.Equal(0, sample));
 			// A tact lasts under 7 s of audio.
 			Assert.True(StartedApp.RunUntil(() => app.Samples(app.BytesAtNextTact, app.AudioBytes).Any(sample => sample != 0), 7));
+			// With every part raised, the loud tones add up past the 16-bit range: the mix is
+			// clipped, so no sample jumps across the range from one to the next.
+			for (int type = 0; type < 4; type++)
+				app.Game.player.Apply_Effect(0, type);
+			long loud = app.AudioBytes;
+			Phone.Run(TimeSpan.FromSeconds(8));
+			short[] samples = app.Samples(loud, app.AudioBytes);
+			Assert.DoesNotContain(Enumerable.Range(2, samples.Length - 2), i => Math.Abs(samples[i] - samples[i - 2]) > short.MaxValue);
 		}
 
 		[Fact]

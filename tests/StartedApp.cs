@@ -79,7 +79,7 @@ namespace AutoMusic.Tests
 			return 4400 * set.Length;
 		}
 
-		/// <summary>A 440 Hz tone for every sample file that the app ships.</summary>
+		/// <summary>A 440 Hz tone near full scale, as a real sample is, for every sample file that the app ships.</summary>
 		static void PutToneSamples()
 		{
 			string sounds = Path.Combine(AppContext.BaseDirectory, "Assets", "Content", "Sounds");
@@ -92,7 +92,7 @@ namespace AutoMusic.Tests
 				wav.Write((short)4); wav.Write((short)16); wav.Write("data"u8.ToArray()); wav.Write(bytes);
 				for (int i = 0; i < bytes / 4; i++)
 				{
-					short sample = (short)(8000 * Math.Sin(2 * Math.PI * 440 * i / 22050));
+					short sample = (short)(32000 * Math.Sin(2 * Math.PI * 440 * i / 22050));
 					wav.Write(sample);
 					wav.Write(sample);
 				}
