@@ -38,6 +38,8 @@ namespace AutoMusic.Tests
 			for (DateTime end = DateTime.UtcNow.AddSeconds(20); layer.last_collistion[0] == -1 && DateTime.UtcNow < end;)
 			{
 				BytesBeforeHit = AudioBytes;
+				// Taken before the hit: the audio thread may start the next tact before the loop sees it.
+				IntensityAtHit = Game.field.Intensity.ToArray();
 				Phone.Run(TimeSpan.FromMilliseconds(10));
 			}
 			Hit = layer.last_collistion.ToArray();
@@ -45,7 +47,6 @@ namespace AutoMusic.Tests
 			RowColors = Enumerable.Range(0, 4).Select(t => layer.pitems[row, t].Color).ToArray();
 			RowVisible = Enumerable.Range(0, 4).Select(t => layer.pitems[row, t].Visible).ToArray();
 			LabelsVisible = Enumerable.Range(0, 4).Select(t => layer.pnums[row, t].Visible).ToArray();
-			IntensityAtHit = Game.field.Intensity.ToArray();
 			RunUntil(() => !Game.field.Intensity.SequenceEqual(IntensityAtHit), 10);
 			BytesAtNextTact = AudioBytes;
 			IntensityAtNextTact = Game.field.Intensity.ToArray();
