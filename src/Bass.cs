@@ -47,13 +47,11 @@ namespace AutoMusic
 			bool[] inp = YaMath.CopyBoolArray(BaseRhytms[Intensity-1],0,0);
 			if (TNum % 4 == 1)
 			{
-				// Always uses intensity 1 for the variation, so the shift to slot 6 applies
-				// whatever level was asked for.
-				inp = Modify_Bass(inp, 1, 1);
+				inp = Modify_Bass(inp, 1, Intensity);
 			}
 			else if (TNum % 4 == 3)
 			{
-				inp = Modify_Bass(inp, 2, 1);
+				inp = Modify_Bass(inp, 2, Intensity);
 			}
 			return inp;
 		}

@@ -830,6 +830,7 @@ namespace AutoMusic
 
                 isJump = false;
             }
+            TA.Grade = new_grade;
             return TA;
         }
         //-----------Регистр о Октавах--------------

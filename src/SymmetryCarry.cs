@@ -193,13 +193,14 @@ namespace AutoMusic
 			else if(Kloop == 3)
 			{
 				P[Kloop] = YaMath.CopyBoolArray(PartyRhytms[KNum][Intensity][Kloop], 0, 0);
+				// Intensity is the 0-based level here, and Modify_Bass takes 1..4.
 				if (TNum % 4 == 1)
 				{
-					P[Kloop] = Modify_Bass(P[Kloop], 1, 1);
+					P[Kloop] = Modify_Bass(P[Kloop], 1, Intensity + 1);
 				}
 				else if (TNum % 4 == 3)
 				{
-					P[Kloop] = Modify_Bass(P[Kloop], 2, 1);
+					P[Kloop] = Modify_Bass(P[Kloop], 2, Intensity + 1);
 				}
 			}
 			// Part 4 is only overwritten at the two lowest intensities; at intensity 0 it sounds

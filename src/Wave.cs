@@ -17,7 +17,8 @@ namespace AutoMusic
 		static Int16 max = 16384;
 		public static byte[] SineWave(int dur, double[] pitch, double[] ampl, int phase = 0)
 		{
-			int buffLength = (int)(0.001 * sr * dur * 2 * nchan);
+			// Whole frames only, so the last frame written fits the buffer.
+			int buffLength = (int)(0.001 * sr * dur) * 2 * nchan;
 			int nfreq = pitch.Length;
 			double[] period = new double[nfreq];
 
