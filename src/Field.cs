@@ -352,9 +352,10 @@ namespace AutoMusic
                 reach = 3;
                 count = 0;
                 step_limit = 99;
+                count_cord = 0;
+                step_too_small = false;
                 for (int i = 0; i < L; i++)
                 {
-                    step_too_small = false;
                     int Counter = 49;
                     if (i >= EI_length)
                     {
@@ -422,13 +423,13 @@ namespace AutoMusic
                         }
                         while (Counter > 0);
                         // A 6-semitone distance between scale degrees (a tritone) sets
-                        // step_too_small for this pick.
+                        // step_too_small, so the next pick must land on degree 1, 3 or 5.
                         if (System.Math.Abs(Gamma[newcandidote + ret[i]] - Gamma[newcandidote]) == 6)
                         {
                             step_too_small = true;
                         }
                         // Two consecutive intervals that together make exactly an octave (±7
-                        // degrees) also set step_too_small for this pick.
+                        // degrees) also set step_too_small for the next pick.
                         if (i > 0 && System.Math.Abs(ret[i] + ret[i - 1]) == 7)
                         {
                             step_too_small = true;

@@ -357,6 +357,9 @@ namespace AutoMusic
 
         public void generate_item(int krow)
         {
+            // A recycled row can be hit again, even if it was the last row hit.
+            if (last_collistion[0] == krow)
+                last_collistion[0] = -1;
             int[] aarr = new int[4] { 0, 1, 2, 3 };
             aarr = YaMath.ShuffleArray(aarr, game.rand);
             for (int t  = 0; t < 4; t ++) {

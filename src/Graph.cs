@@ -27,7 +27,7 @@ namespace AutoMusic
 
 		private int size = 5;
 		/// <summary>
-		/// Only lines 0–2 get a colour. Line 3 keeps the default paint.
+		/// Lines 2 and 3 share a colour.
 		/// </summary>
 		private const int nvert = 16, m = 4;
 		private int N = 500;
@@ -70,7 +70,7 @@ namespace AutoMusic
 						paints[1, j].SetARGB(255, 0, 255, 255);
 					}
 					else
-						paints[2, j].SetARGB(255, 255, 0, 255);
+						paints[i, j].SetARGB(255, 255, 0, 255);
 				}
 			}
 			bordp = new Paint[m];

@@ -152,7 +152,7 @@ namespace AutoMusic
 			{
 				// With no or a short pickup, the first phrase end takes 2 or 4 notes (Next(1, 3)
 				// gives 1 or 2); a pickup of three forces 4.
-				if (LPretact < 2)
+				if (LPretact < 3)
 				{
 					Last_Notes[0] = 2 * rand.Next(1, 3);
 				}

@@ -637,9 +637,8 @@ namespace AutoMusic
                 }
                 else if (BaseType == "First_of_Tact")
                 {
-                    // The stress marks Create_Rhytm writes are 0..3, so a test for 4 never matches
-                    // anything from it.
-                    if (Rhytm[i, 1] == 4)
+                    // 3 is the stress mark Create_Rhytm writes on the first beat of the tact.
+                    if (Rhytm[i, 1] == 3)
                     {
                         base1[i] = 1; //Соответствует первой доли такта
                     }
@@ -1626,15 +1625,14 @@ namespace AutoMusic
                 //Большие сигналы
                 for (int i = 1; i < 3; ++i)
                 {
-                    // The first test also covers every larger leap, so the +16 branch is never
-                    // reached.
-                    if (Math.Abs(W[i] - Wprev[i]) > 2 * smooth)
-                    {
-                        factor += 2;
-                    }
-                    else if (Math.Abs(W[i] - Wprev[i]) >= 4 * smooth)
+                    // A leap of 4 * smooth or more costs 16, a smaller one above 2 * smooth costs 2.
+                    if (Math.Abs(W[i] - Wprev[i]) >= 4 * smooth)
                     {
                         factor += 16;
+                    }
+                    else if (Math.Abs(W[i] - Wprev[i]) > 2 * smooth)
+                    {
+                        factor += 2;
                     }
                 }
 
@@ -1793,7 +1791,7 @@ namespace AutoMusic
             {
                 int Curr_t = Ntact;
                 int Curr_k = curr;
-                while (curr - delta < 0)
+                while (delta > 0)
                 { //Стоим в одном такте, а сдвигом заходим в другой
                     Curr_k--;
                     delta--;
