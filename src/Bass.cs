@@ -58,7 +58,7 @@ namespace AutoMusic
 
 		private bool[] Count_Base_Rhytm(int Intensity)
 		{
-			bool[] inp = new bool[(int)8];
+			bool[] inp = new bool[8];
 			for (int i = 0; i < 8; i++)
 			{
 				inp[i] = false;

@@ -70,7 +70,7 @@ namespace AutoMusic
 
 		private bool[] Phrase_for_Kick(int Nnotes)
 		{
-			bool [] inp = new bool[(int)8];
+			bool [] inp = new bool[8];
 			for (int i = 0; i < inp.Length; i++)
 			{
 				inp[i] = false;
@@ -110,7 +110,7 @@ namespace AutoMusic
 
 		private bool[] Phrase_for_Snare(int Nnotes)
 		{
-			bool[] inp = new bool[(int)8];
+			bool[] inp = new bool[8];
 			for (int i = 0; i < inp.Length; i++)
 			{
 				inp[i] = false;
@@ -141,7 +141,7 @@ namespace AutoMusic
 
 		private bool[] Phrase_for_Hat(int Nnotes)
 		{
-			bool[] inp = new bool[(int)8];
+			bool[] inp = new bool[8];
 			for (int i = 0; i < inp.Length; i++)
 			{
 				inp[i] = false;

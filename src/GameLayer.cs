@@ -305,11 +305,11 @@ namespace AutoMusic
             st.Restart();
             // Integer division groups every four k_mesh steps into one q. E.g. k_mesh going from 7
             // to 8 changes q from 1 to 2 and fires nextq_event once.
-            bool changed = curr_q != ((int) k_mesh / 4);
+            bool changed = curr_q != (k_mesh / 4);
             curr_k = k_mesh;
-            curr_q = (int) (k_mesh /  4);
+            curr_q = k_mesh /  4;
             curr_ts = (float) t_since_cell;
-            curr_t = (int) (t_mesh % 4);            
+            curr_t = t_mesh % 4;            
             if (changed)
             {
                 nextq_event();

@@ -62,9 +62,9 @@ namespace AutoMusic
 				{
 					paints[i, j] = new Paint();
 					paints[i, j].SetStyle(Android.Graphics.Paint.Style.Fill);
-					paints[i, j].StrokeWidth = (float)(1 + j / 2);
+					paints[i, j].StrokeWidth = 1 + j / 2;
 					if (i == 0)
-						paints[0, j].SetARGB(255, 255, 255, (int)0);
+						paints[0, j].SetARGB(255, 255, 255, 0);
 					else if (i == 1)
 					{
 						paints[1, j].SetARGB(255, 0, 255, 255);
@@ -78,7 +78,7 @@ namespace AutoMusic
 			{
 				bordp[i] = new Paint();
 				bordp[i].SetStyle(Android.Graphics.Paint.Style.Stroke);
-				bordp[i].StrokeWidth = (float)(2 * (3 - i));
+				bordp[i].StrokeWidth = 2 * (3 - i);
 			}
 			bordp[0].SetARGB(150, 255, 255, 255);
 			bordp[1].SetARGB(100, 255, 255, 255);
@@ -101,8 +101,8 @@ namespace AutoMusic
 				for (int i = 0; i < m; i++)
 				{
 					// Only the thickest paint is used here, at width 1 + 4/2 = 3.
-					canvas.DrawLine((float)Coords[j, 0, i], (float)Coords[j, 1, i], (float)(Coords[j + 1, 0, i]), (float)(Coords[j + 1, 1, i]), paints[i, 4]);
-					canvas.DrawLine((float)lines[i], (float)(Coords[j, 1, i]), (float)lines[i], (float)(Coords[j + 1, 1, i]), paints[i, 4]);
+					canvas.DrawLine(Coords[j, 0, i], Coords[j, 1, i], Coords[j + 1, 0, i], Coords[j + 1, 1, i], paints[i, 4]);
+					canvas.DrawLine(lines[i], Coords[j, 1, i], lines[i], Coords[j + 1, 1, i], paints[i, 4]);
 				}
 			}
 		}

@@ -165,8 +165,8 @@ namespace AutoMusic
 		public static double[,] DCosines_from_Euler(float[] E)
 		{
 			double[,] Dcs = new double[3, 3];
-			double psi = (double)E[0];
-			double theta = (double)E[1];
+			double psi = E[0];
+			double theta = E[1];
 			double phi = -E[2];
 			Dcs[0, 0] = Math.Cos(theta) * Math.Cos(phi);
 			Dcs[0, 1] = Math.Cos(psi) * Math.Sin(phi) + Math.Sin(psi) * Math.Sin(theta) * Math.Cos(phi);
@@ -191,19 +191,19 @@ namespace AutoMusic
 		/// </summary>
 		public static double[] Radial_Coords(double x, double y, double xc, double yc)
 		{
-			double r = (double)Math.Sqrt((x - xc) * (x - xc) + (y - yc) * (y - yc));
+			double r = Math.Sqrt((x - xc) * (x - xc) + (y - yc) * (y - yc));
 			double fi;
 			if (y - yc >= 0)
-				fi = (double)Math.Acos((x - xc) / r);
+				fi = Math.Acos((x - xc) / r);
 			else
-				fi = (double)(2 * Math.PI - Math.Acos((x - xc) / r));
+				fi = 2 * Math.PI - Math.Acos((x - xc) / r);
 			return new double[] { r, fi };
 		}
 
 		public static double[] Cartesian_Coords(double R, double fi, double xc, double yc)
 		{
-			double x = xc + (double)(R * Math.Cos(fi));
-			double y = yc + (double)(R * Math.Sin(fi));
+			double x = xc + R * Math.Cos(fi);
+			double y = yc + R * Math.Sin(fi);
 			return new double[] { x, y };
 		}
 
@@ -454,7 +454,7 @@ namespace AutoMusic
 				Int16 start2 = BitConverter.ToInt16(b, 0);
 				if (Math.Abs(start2) < s_min)
 				{
-					s_min = (Int16)Math.Abs(start2);
+					s_min = Math.Abs(start2);
 					// Despite its name, this holds a slope (a difference between adjacent
 					// samples), not a position.
 					pos_min_end = end2 - start2;

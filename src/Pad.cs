@@ -43,7 +43,7 @@ namespace AutoMusic
 
 		private bool[] Count_Base_Rhytm(int Nnotes)
 		{
-			bool[] inp = new bool[(int)8];
+			bool[] inp = new bool[8];
 			if (Nnotes == 1)
 			{
 				inp[0] = true;

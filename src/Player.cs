@@ -295,8 +295,8 @@ namespace AutoMusic
 				extrems = field.player.MelodyLimits;
 			else
 				extrems = field.player.RhytmLimits;
-			double att_hlp = (double)InstrumentsLoading[Nelem].attack;
-			double release_hlp = (double)InstrumentsLoading[Nelem].release;
+			double att_hlp = InstrumentsLoading[Nelem].attack;
+			double release_hlp = InstrumentsLoading[Nelem].release;
 			double vol_hlp = InstrumentsLoading[Nelem].volume;
 			for (int Nnote = extrems[0]; Nnote <= extrems[1]; Nnote++)
 			{
@@ -571,7 +571,7 @@ namespace AutoMusic
 							}
 							else
 							{
-								bool F = (int)qTail[Nelem, tact, k_big] == 0 && Nelem == 3 && kt > 0 || (int)qTail[Nelem, tact, k_big] != 0;
+								bool F = qTail[Nelem, tact, k_big] == 0 && Nelem == 3 && kt > 0 || qTail[Nelem, tact, k_big] != 0;
 								if (end_rel[Nelem, ch] == -1)
 									if (qTail[Nelem, tact, k] < 0 || end_pos[Nelem, ch] >= max_len[i] - frSize - len(Instruments[i].release))
 									rl_hlp = end_pos[Nelem, ch] + frSize;
@@ -586,7 +586,7 @@ namespace AutoMusic
 							{
 								// Nrhy picks the chord slot within the tact from the grain
 								// position. MeshMult speeds up the chord changes.
-								Nrhy = tact * field.chord_per_tact + (int)(k * MeshMult[0, tact] * field.chord_per_tact / nq) % field.chord_per_tact;
+								Nrhy = tact * field.chord_per_tact + k * MeshMult[0, tact] * field.chord_per_tact / nq % field.chord_per_tact;
 							}
 							if (qTail[Nelem, tact, k] > 0)
 							{
@@ -617,7 +617,7 @@ namespace AutoMusic
 								{
 									// Drum tails are stored as 5 + drum index, so subtracting 5
 									// gives the sample slot.
-									Add_Note_to_Stream(AudioBy[5, (int)qTail[Nelem, tact, k] - 5], ch, 0, (int)qTail[Nelem, tact, k], frSize, 0, 100, vol_hlp, -1);
+									Add_Note_to_Stream(AudioBy[5, qTail[Nelem, tact, k] - 5], ch, 0, qTail[Nelem, tact, k], frSize, 0, 100, vol_hlp, -1);
 								}
 							}
 						}
@@ -694,11 +694,11 @@ namespace AutoMusic
 						a = 1d;
 						if (s1 <= attack_sz)
 						{
-							a = YaMath.Interpolate_Harmonic(0, 1, 0, attack_sz, (int)s1);
+							a = YaMath.Interpolate_Harmonic(0, 1, 0, attack_sz, s1);
 						}
 						if (rel_hlp >= 0 && s1 >= rel_hlp)
 						{
-							a = YaMath.Interpolate_Harmonic(1, 0, rel_hlp, rel_hlp + release_sz, (int)s1);
+							a = YaMath.Interpolate_Harmonic(1, 0, rel_hlp, rel_hlp + release_sz, s1);
 							if (s1 >= rel_hlp + release_sz)
 							{
 								// Once the release has fully faded, the slot is marked finished so
@@ -764,11 +764,11 @@ namespace AutoMusic
 					a = 1d;
 					if (s1 < attack_sz)
 					{
-						a = YaMath.Interpolate_Harmonic(0, 1, 0, (int)attack_sz, (int)s1);
+						a = YaMath.Interpolate_Harmonic(0, 1, 0, attack_sz, s1);
 					}
 					if (rel_hlp >= 0 && s1 > rel_hlp)
 					{
-						a = YaMath.Interpolate_Harmonic(1, 0, rel_hlp, rel_hlp + release_sz, (int)s1);
+						a = YaMath.Interpolate_Harmonic(1, 0, rel_hlp, rel_hlp + release_sz, s1);
 						if (s1 >= rel_hlp + release_sz)
 						{
 							end_pos[Nelem, ch] = -1;
@@ -836,11 +836,11 @@ namespace AutoMusic
 					a = 1d;
 					if (s1 < attack_sz)
 					{
-						a = YaMath.Interpolate_Harmonic(0, 1, 0, (int)attack_sz, (int)s1);
+						a = YaMath.Interpolate_Harmonic(0, 1, 0, attack_sz, s1);
 					}
 					if (rel_hlp >= 0 && s1 > rel_hlp)
 					{
-						a = YaMath.Interpolate_Harmonic(1, 0, rel_hlp, rel_hlp + release_sz, (int)s1);
+						a = YaMath.Interpolate_Harmonic(1, 0, rel_hlp, rel_hlp + release_sz, s1);
 						if (s1 >= rel_hlp + release_sz)
 						{
 							end_pos[Nelem, ch] = -1;
@@ -1207,12 +1207,12 @@ namespace AutoMusic
 			int tact = this.tact;
 			int tact_posA = TactStart[tact];
 			int tact_posB;
-			if (tact == nr - 1) tact_posB = (int)maxNote + 1;
+			if (tact == nr - 1) tact_posB = maxNote + 1;
 			else tact_posB = TactStart[tact + 1];
 			int tact_sz = tact_posB - tact_posA;
 			// km wraps within the notes of the current tact, so the melody loops over that tact's
 			// notes.
-			return tact_posA + (int)(km % tact_sz);
+			return tact_posA + km % tact_sz;
 		}
 		public int tact_shift = 0;
 		public int Ktact_from_K(int kt)

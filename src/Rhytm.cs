@@ -60,7 +60,7 @@ namespace AutoMusic
 		/// </summary>
 		private bool[] Count_Base_Rhytm(int Nnotes, int Orient, bool OnlyMain)
 		{
-			bool[] mesh = new bool[(int)8];
+			bool[] mesh = new bool[8];
 
 			int[] pr_key = new int[4];
 

@@ -255,7 +255,7 @@ namespace AutoMusic
 		{
 			if(N > 0)
 			{
-				int[,] freePlaces = new int[(int)PartyLength,2];
+				int[,] freePlaces = new int[PartyLength,2];
 				int index = 0;
 				for (int i = 0; i < PartyLength; i++)
 				{
@@ -396,7 +396,7 @@ namespace AutoMusic
 		/// </summary>
 		private bool[] Count_Base_Rhytm(int Nnotes, int Orient, bool OnlyMain) // Orient = 0 вертикаль, = 1 - горизонтаь
 		{
-			bool[] mesh = new bool[(int)PartyLength];
+			bool[] mesh = new bool[PartyLength];
 			
 			int[] pr_key = new int[4];
 
@@ -435,7 +435,7 @@ namespace AutoMusic
 				{
 					// Picks among all four keys and may land on a slot already set; the loop
 					// simply tries again.
-					mesh[pr_key[rand.Next(0, (int)PartyLength / 2)]] = true;
+					mesh[pr_key[rand.Next(0, PartyLength / 2)]] = true;
 				}
 
 			}
@@ -448,7 +448,7 @@ namespace AutoMusic
 		/// </summary>
 		private bool[] Party_for_Bass(int Intensity)
 		{
-			bool[] inp = new bool[(int)PartyLength];
+			bool[] inp = new bool[PartyLength];
 			for (int i = 0; i < PartyLength; i++)
 			{
 				inp[i] = false;

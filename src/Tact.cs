@@ -193,7 +193,7 @@ namespace AutoMusic
 
             if (T.Rhytm != null)
             {
-                Rhytm = new int[((int)(T.Rhytm.Length / 2)), 2];
+                Rhytm = new int[T.Rhytm.Length / 2, 2];
                 for (int i = 0; i < Rhytm.Length / 2; i++)
                     for (int j = 0; j < 2; j++)
                     {

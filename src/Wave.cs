@@ -30,15 +30,13 @@ namespace AutoMusic
 			}
 			byte[] buffer = new byte[buffLength];
 			Int16 sample;
-			double cur;
 			for (int j = 0; j < buffLength; j += 2 * nchan)
 			{
-				sample = (Int16)0;
+				sample = 0;
 				for (int i = 0; i < nfreq; i++)
 				{
-					cur = 1;
 					// j counts bytes, so phase is also in bytes.
-					sample += (Int16)(cur * ampl[i] * max * Math.Sin(2 * Math.PI * (j + phase) / period[i]));
+					sample += (Int16)(ampl[i] * max * Math.Sin(2 * Math.PI * (j + phase) / period[i]));
 				}
 				byte[] buff = BitConverter.GetBytes(sample);
 				buffer[j] = buff[0];
