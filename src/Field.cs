@@ -291,7 +291,6 @@ namespace AutoMusic
             int step_limit = 90;
             int newcandidote = startNote;
             bool stage_jump = false;
-            bool leapside = false;
             int reach = 3;
             int jumpside = 0;
             //-------------Аккорд-------------------
@@ -903,12 +902,6 @@ namespace AutoMusic
             else
             {
                 cadence = "";
-            }
-            int prevTact = Kt - 1;
-            Tact Last = null;
-            if (prevTact != -1)
-            {
-                Last = AuxPeriod[Nmel].Tacts[prevTact];
             }
             AuxPeriod[Nmel].Tacts[Kt].Nperiod = Nmel;
             AuxPeriod[Nmel].Tacts[Kt].Create_Harmonization(Kt, cadence);

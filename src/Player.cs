@@ -63,7 +63,6 @@ namespace AutoMusic
 			// Mel_start has two entries, so this layout expects at most two melodies.
 			Mel_start = new int[2];
 			int T = 0;
-			int pos = 0;
 			MelodyDistances[0] = 0;
 			for (int pel = 0; pel < field.Nmelodies; pel++)
 			{
@@ -78,7 +77,6 @@ namespace AutoMusic
 							MelodyLimits[0] = Gradeseq[T];
 						if (Gradeseq[T] > MelodyLimits[1])
 							MelodyLimits[1] = Gradeseq[T];
-						int d = field.AuxPeriod[pel].Tacts[k].dist[Nrhy];
 						// Each melody note advances the running distance by twice its first rhythm
 						// value, so MelodyDistances[T + 1] is the offset where note T + 1 starts.
 						MelodyDistances[T + 1] = MelodyDistances[T] + field.AuxPeriod[pel].Tacts[k].Rhytm[Nrhy, 0] * 2;
@@ -230,9 +228,6 @@ namespace AutoMusic
 				int maxDurN = ((int)((dur_high * max_dur[Nelem]) * 88.2 / 4d)) * 4;
 				read_buf_new = new Byte[maxDurN];
 				int[] extrems = new int[2];
-				double att_hlp = NewInstrument.attack;
-				double release_hlp = NewInstrument.release;
-				double vol_hlp = NewInstrument.volume;
 				// Grades run seven per octave and start at 1, so octaves a to b cover grades
 				// 7(a-1)+1 through 7b+1.
 				extrems[0] = 7 * (NewInstrument.oct_diapasone[0] - 1) + 1;
@@ -295,9 +290,6 @@ namespace AutoMusic
 				extrems = field.player.MelodyLimits;
 			else
 				extrems = field.player.RhytmLimits;
-			double att_hlp = InstrumentsLoading[Nelem].attack;
-			double release_hlp = InstrumentsLoading[Nelem].release;
-			double vol_hlp = InstrumentsLoading[Nelem].volume;
 			for (int Nnote = extrems[0]; Nnote <= extrems[1]; Nnote++)
 			{
 				int arr_Nnote = field.player.Fix_Grade(Nnote, Nelem);
@@ -389,9 +381,6 @@ namespace AutoMusic
 						extrems = MelodyLimits;
 					else
 						extrems = RhytmLimits;
-					double att_hlp = Instruments[Nelem].attack;
-					double release_hlp = Instruments[Nelem].release;
-					double vol_hlp = Instruments[Nelem].volume;
 					// This overwrites MelodyLimits or RhytmLimits in place, because extrems refers
 					// to the same array; later loads by PrepareInstrument read the new range.
 					extrems[0] = 7 * (Instruments[Nelem].oct_diapasone[0] - 1) + 1;
@@ -1245,11 +1234,8 @@ namespace AutoMusic
 				}
 			}
 			acc_norm = Math.Sqrt(acc_norm);
-			double d_acc, a_norm=0;
 			double ud_strike=5;
 			double dA_prev_norm=0;
-			double dA_dif_sum=0;
-			double[] last_A=new double[3];
 			for (int i=0; i< 3; i++)
 			{
 				dA_prev_norm+= Math.Abs(dA[i]*dA[i]);

@@ -300,7 +300,6 @@ namespace AutoMusic
 		public int[] DrumIndex(bool[] Mesh)
 		{
 			int[] above = new int[Mesh.Length];
-			int PartyLength = 8;
 			for (int i = 0; i < above.Length; i++)
 			{
 				if (!Mesh[i])

@@ -924,7 +924,6 @@ namespace AutoMusic
             int steps = 0;
             int interval_sum = 0;
             bool jump = false;
-            var sign_result = Math.Sign(Intervals[(k - 1)]);
 
             int j = k - 1;
             while (j >= 0 && (Math.Sign(Intervals[(k - 1)]) == Math.Sign(Intervals[j])))
