@@ -1288,9 +1288,9 @@ namespace AutoMusic
             // Movement is capped at 4, the highest intensity, and then cut down to a whole number
             // for the lead-rhythm, bass and drum slots.
             peak = System.Math.Min(peak, 4);
-            Intensity_Next[1] = (int)(peak / 1);
-            Intensity_Next[4] = (int)(peak / 1);
-            Intensity_Next[5] = (int)(peak / 1);
+            Intensity_Next[1] = (int)peak;
+            Intensity_Next[4] = (int)peak;
+            Intensity_Next[5] = (int)peak;
             Switch_Intensity();
         }
         /// <summary>

@@ -367,7 +367,7 @@ namespace AutoMusic
                 // Moving the row up by dist * nrows (4 * dist) puts it one spacing behind the row
                 // that is currently last, so the four rows stay dist apart; e.g. with dist 540 a
                 // row at -300 goes to 1860.
-                pitems[krow, t].PositionY += dist * nq * np * 2;
+                pitems[krow, t].PositionY += dist * nrows;
                 // A recycled row becomes touchable again, and its base tint is restored after the
                 // hit colour.
                 pitems[krow, t].Visible = true;
@@ -375,7 +375,7 @@ namespace AutoMusic
                     pitems[krow,t].Color = new CCColor3B(170, 100, 250);
                 else
                     pitems[krow,t].Color = new CCColor3B(100, 170, 250);
-                pnums[krow, t].PositionY += dist * nq * np * 2;
+                pnums[krow, t].PositionY += dist * nrows;
             }
         }
     }

@@ -443,7 +443,7 @@ namespace AutoMusic
 		public static int[] SearchEnds(byte[] buff, int nchan)
 		{
 			int L = buff.Length;
-			Int16 s_min = (Int16)32767;
+			Int16 s_min = Int16.MaxValue;
 			int pos_min_end = 0, pos_max = 0;
 			byte[] b = new byte[] { buff[L - 2], buff[L - 1] };
 			Int16 end2 = BitConverter.ToInt16(b, 0);

@@ -1064,7 +1064,7 @@ namespace AutoMusic
 		{
 			float[] env = new float[nq];
 			// With period 2, per is 16, so the envelope repeats twice across the 32 grains.
-			int per = (int)(32d / period);
+			int per = (int)(nq / period);
 			for (int i = 0; i < nq; i++)
 			{
 				float v = 0;
@@ -1073,11 +1073,11 @@ namespace AutoMusic
 				{
 					if (sign >= 0)
 					{
-						v = (float)YaMath.Interpolate_Harmonic(0.4f, 0.9f, 0, 32d / period, (phase + per) % (per + 1));
+						v = (float)YaMath.Interpolate_Harmonic(0.4f, 0.9f, 0, nq / period, (phase + per) % (per + 1));
 					}
 					else if (sign < 0)
 					{
-						v = (float)YaMath.Interpolate_Harmonic(0.9f, 0.4f, 0, 32d / period, phase);
+						v = (float)YaMath.Interpolate_Harmonic(0.9f, 0.4f, 0, nq / period, phase);
 					}
 				}
 				env[i] = v;

@@ -209,7 +209,7 @@ namespace AutoMusic
 			{
 				if (Intensity == 0)
 				{
-					for (int i = 0; i < 8; i++)
+					for (int i = 0; i < PartyLength; i++)
 					{
 						P[Kloop][i] = (i == 0 && TNum % 2 == 0);
 					}
@@ -217,7 +217,7 @@ namespace AutoMusic
 				}
 				else if(Intensity == 1)
 				{
-					for (int i = 0; i < 8; i++)
+					for (int i = 0; i < PartyLength; i++)
 					{
 						P[Kloop][i] = (i == 0);
 					}
