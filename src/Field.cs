@@ -287,8 +287,8 @@ namespace AutoMusic
         {
             int[] ret = new int[L];
             int overall_width = 0;
-            int count = 0;
-            int step_limit = 90;
+            int highest_grade = 0;
+            int lowest_grade = 90;
             int newcandidote = startNote;
             bool stage_jump = false;
             int reach = 3;
@@ -349,8 +349,8 @@ namespace AutoMusic
                 newcandidote = startNote;
                 overall_width = 0;
                 reach = 3;
-                count = 0;
-                step_limit = 99;
+                highest_grade = 0;
+                lowest_grade = 99;
                 count_cord = 0;
                 step_too_small = false;
                 for (int i = 0; i < L; i++)
@@ -451,13 +451,13 @@ namespace AutoMusic
                     }
                     overall_width += ret[i];
                     newcandidote += ret[i];
-                    if (newcandidote > count)
+                    if (newcandidote > highest_grade)
                     {
-                        count = newcandidote;
+                        highest_grade = newcandidote;
                     }
-                    if (newcandidote < step_limit)
+                    if (newcandidote < lowest_grade)
                     {
-                        step_limit = newcandidote;
+                        lowest_grade = newcandidote;
                     }
                 }
                 cord = startNote;
@@ -477,7 +477,7 @@ namespace AutoMusic
                     count_cord = 1;
                 }
             }
-            while (EI_length == 0 && (System.Math.Abs(overall_width) > LimWidth || count > lowest + diapasone || step_limit < lowest || (!(count_cord == 1) && AuxPeriod[Nmel].Tacts[Kt].Grade.Length != 1)));
+            while (EI_length == 0 && (System.Math.Abs(overall_width) > LimWidth || highest_grade > lowest + diapasone || lowest_grade < lowest || (!(count_cord == 1) && AuxPeriod[Nmel].Tacts[Kt].Grade.Length != 1)));
             isJump = false;
             return ret;
         }
@@ -709,15 +709,15 @@ namespace AutoMusic
                 // single note.
                 int new_Length = T.Rhytm.Length / 2;
                 int d = 0;
-                int abc = T.Rhytm[new_Length - 1, 0];
+                int last_dur = T.Rhytm[new_Length - 1, 0];
                 // For example, a rhythm of {4,2,2} with PreDur 3: the last 2 is dropped (d=2),
                 // then the next 2 is shortened by 1. The result is {4,1} followed by three pickup
                 // notes of length 1.
-                while (abc <= PreDur - d)
+                while (last_dur <= PreDur - d)
                 {
                     d += (T.Rhytm[(new_Length - 1), 0]);
                     new_Length--;
-                    abc = T.Rhytm[(new_Length - 1), 0];
+                    last_dur = T.Rhytm[(new_Length - 1), 0];
                 }
                 int last = PreDur - d;
                 new_rhytm = new int[new_Length + preLength, 2];

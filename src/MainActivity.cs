@@ -255,7 +255,7 @@ namespace AutoMusic
 
 
 		/// <summary>
-		/// 88.2 bytes per ms is 44100 Hz × 2 channels × 2 bytes / 1000. It is rounded down to a
+		/// 88.2 bytes per ms is 22050 Hz × 2 channels × 2 bytes / 1000. It is rounded down to a
 		/// 4-byte frame, so 10 ms gives 880 bytes.
 		/// </summary>
 		public static byte[] Fast_Envelope(byte[] e_buf, int attack, int release, int L, int size)
@@ -444,7 +444,7 @@ namespace AutoMusic
 		{
 			int L = buff.Length;
 			Int16 s_min = Int16.MaxValue;
-			int pos_min_end = 0, pos_max = 0;
+			int slope_end = 0, pos_end = 0;
 			byte[] b = new byte[] { buff[L - 2], buff[L - 1] };
 			Int16 end2 = BitConverter.ToInt16(b, 0);
 			for (int i = L - 4 * nchan; i >= L - 2000 * nchan; i -= 2 * nchan)
@@ -455,10 +455,8 @@ namespace AutoMusic
 				if (Math.Abs(start2) < s_min)
 				{
 					s_min = Math.Abs(start2);
-					// Despite its name, this holds a slope (a difference between adjacent
-					// samples), not a position.
-					pos_min_end = end2 - start2;
-					pos_max = i;
+					slope_end = end2 - start2;
+					pos_end = i;
 				}
 				end2 = start2;
 			}
@@ -474,14 +472,14 @@ namespace AutoMusic
 				b[1] = buff[i + 1];
 				Int16 start1 = BitConverter.ToInt16(b, 0);
 				delta_val = start1 - end1;
-				if (Math.Abs(start1 - s_min) + Math.Abs(delta_val - pos_min_end) < min_sum)
+				if (Math.Abs(start1 - s_min) + Math.Abs(delta_val - slope_end) < min_sum)
 				{
-					min_sum = Math.Abs(start1 - s_min) + Math.Abs(delta_val - pos_min_end);
+					min_sum = Math.Abs(start1 - s_min) + Math.Abs(delta_val - slope_end);
 					start = i;
 				}
 				end1 = start1;
 			}
-			return new int[] { start, pos_max };
+			return new int[] { start, pos_end };
 		}
 
 	}
@@ -491,12 +489,12 @@ namespace AutoMusic
 	{
 		public CCGameView gameView;
 		public GameLayer layer;
-		public Graph mysh;
+		public Graph graph;
 		private const int nhist_sm = 9;
-		private const int nhist = 9;
 		/// <summary>
 		/// Per-sensor histories are averaged over nhist readings, a moving-average low-pass filter.
 		/// </summary>
+		private const int nhist = 9;
 		private const int dtau = 23;
 		private double dt;
 		public double amod;
@@ -623,8 +621,8 @@ namespace AutoMusic
 			// Picks a duration between min_dur and max_dur, at 5%–64% of the span. With 70..120
 			// that is 72 to 102.
 			player.hum_dur = (int)(min_dur + (max_dur - min_dur) * rand.Next(5, 65) * 0.01);
-			mysh = new Graph(this);
-			AddContentView(mysh, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
+			graph = new Graph(this);
+			AddContentView(graph, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
 			SensorManager = (SensorManager)GetSystemService(SensorService);
 			SensorManager.RegisterListener(this, SensorManager.GetDefaultSensor(SensorType.Accelerometer), SensorDelay.Game);
 			can_play = true;
@@ -724,7 +722,7 @@ namespace AutoMusic
 					amod += acc_smart[i] * acc_smart[i];
 				}
 				amod = Math.Sqrt(amod);
-				// Graph updates happen only while playing; LoadGame creates mysh before it registers
+				// Graph updates happen only while playing; LoadGame creates graph before it registers
 				// this listener.
 				if (can_play)
 				{
@@ -739,15 +737,15 @@ namespace AutoMusic
 					// scrolling speed.
 					dt = watch.ElapsedMilliseconds;
 					watch.Restart();
-					mysh.UpdateGraph((int)(A[0] * 100), dt, 0);
-					mysh.UpdateGraph((int)(A[1] * 100), dt, 1);
-					mysh.UpdateGraph((int)(A[2] * 100), dt, 2);
-					mysh.UpdateGraphics(dt, player.t_self, A);
+					graph.UpdateGraph((int)(A[0] * 100), dt, 0);
+					graph.UpdateGraph((int)(A[1] * 100), dt, 1);
+					graph.UpdateGraph((int)(A[2] * 100), dt, 2);
+					graph.UpdateGraphics(dt, player.t_self, A);
 					// The view may only be redrawn on the UI thread, and sensor callbacks may come
 					// from elsewhere.
 					RunOnUiThread(() =>
 					{
-						mysh.Invalidate();
+						graph.Invalidate();
 					});
 				}
 			}

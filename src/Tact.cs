@@ -1293,7 +1293,7 @@ namespace AutoMusic
             //представлений контроля параллелизма, так и для учёта правил минимума шумов в аккорде
             int[][] Codes = new int[168][];
             int[] summ_per_chord = new int[Codes.Length];
-            int flug = 0;
+            int ncodes = 0;
             int summ_minimum = 98; //Задоверху возможного
             int[][] code = new int[Codes.Length][];
             for (int g = 1; g < 8; g++)
@@ -1306,48 +1306,48 @@ namespace AutoMusic
                         {
                             for (int delta_b = 0; delta_b < 2; ++delta_b)
                             {
-                                code[flug] = new int[5];
+                                code[ncodes] = new int[5];
 
                                 if (direct_G == -1)
                                 {
-                                    code[flug][0] = g;
+                                    code[ncodes][0] = g;
                                 }
                                 else
                                 {
-                                    code[flug][0] = direct_G;
+                                    code[ncodes][0] = direct_G;
                                 }
 
                                 if (direct_pi == -1)
                                 {
-                                    code[flug][1] = pi;
+                                    code[ncodes][1] = pi;
                                 }
                                 else
                                 {
-                                    code[flug][1] = direct_pi;
+                                    code[ncodes][1] = direct_pi;
                                 }
 
-                                code[flug][2] = d;
-                                code[flug][3] = np;
+                                code[ncodes][2] = d;
+                                code[ncodes][3] = np;
                                 if (Grade < 14)
                                 {
-                                    code[flug][3] = 1;
+                                    code[ncodes][3] = 1;
                                 }
-                                code[flug][4] = delta_b + field.lowest_bass_octave;
+                                code[ncodes][4] = delta_b + field.lowest_bass_octave;
                                 // Within field.chord_g_freq units of the last root change, the
                                 // previous root is kept, so roots do not change too fast.
                                 // prev_Code must not be null here.
                                 if ((delta != 0) && (delta < field.chord_g_freq))
                                 {
-                                    code[flug][0] = prev_Code[0];
+                                    code[ncodes][0] = prev_Code[0];
                                 }
-                                Codes[flug] = Chord_from_Code(code[flug], 3, Grade);
-                                summ_per_chord[flug] = Count_Violation(Codes[flug], code[flug], Prev_Chord, prev_Code, q, N);
-                                if (summ_per_chord[flug] < summ_minimum)
+                                Codes[ncodes] = Chord_from_Code(code[ncodes], 3, Grade);
+                                summ_per_chord[ncodes] = Count_Violation(Codes[ncodes], code[ncodes], Prev_Chord, prev_Code, q, N);
+                                if (summ_per_chord[ncodes] < summ_minimum)
                                 {
-                                    summ_minimum = summ_per_chord[flug];
+                                    summ_minimum = summ_per_chord[ncodes];
                                 }
 
-                                flug += 1;
+                                ncodes += 1;
                             }
                         }
                     }
@@ -1355,10 +1355,10 @@ namespace AutoMusic
             }
 
             //Стохастический отбор триффонийских последовательностей подправить под отбор последовательности аккордов
-            int[][] acceptableCodes = new int[flug][];
-            int[][] acceptableChords = new int[flug][];
+            int[][] acceptableCodes = new int[ncodes][];
+            int[][] acceptableChords = new int[ncodes][];
             int numdone = 0;
-            for (int i = 0; i < flug; i++)
+            for (int i = 0; i < ncodes; i++)
             {
                 if ((summ_per_chord[i] - summ_minimum) <= 1)
                 {

@@ -129,7 +129,7 @@ namespace AutoMusic.Tests
 		public void Accelerometer_readings_move_the_graphs_lines_while_playing()
 		{
 			Canvas drawn = null;
-			Action<View, Canvas> onDrawn = (view, canvas) => drawn = view == app.Game.mysh ? canvas : drawn;
+			Action<View, Canvas> onDrawn = (view, canvas) => drawn = view == app.Game.graph ? canvas : drawn;
 			Phone.Drawn += onDrawn;
 			try
 			{
